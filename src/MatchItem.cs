@@ -1,5 +1,3 @@
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-
 namespace Scoreboard_Assistant
 {
     /// <summary>
