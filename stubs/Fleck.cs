@@ -38,12 +38,7 @@ namespace Fleck
 
         public void Start(Action<IWebSocketConnection> config)
         {
-            server.AddWebSocketService("/", () =>
-            {
-                Connection connection = new Connection();
-                config(connection);
-                return connection;
-            });
+            server.AddWebSocketService<Connection>("/", connection => config(connection));
             server.Start();
         }
 
