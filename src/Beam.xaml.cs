@@ -644,7 +644,7 @@ namespace Scoreboard_Assistant
 
 		/// <summary>
 		/// The menu is rebuilt on every click so that it shows the current text of every text tab.
-		/// A text tab's Tag holds its kind at index 0, its name prefix at 1 and its caption at 2.
+		/// A text tab's Tag holds its caption at index 0, its kind at 1 and its name prefix at 2.
 		/// </summary>
 		private void text_Click(object sender, RoutedEventArgs e)
 		{
@@ -654,10 +654,10 @@ namespace Scoreboard_Assistant
 			foreach (TabItem item in items)
 			{
 				string[] tag = item.Tag as string[];
-				if (tag[0] == "text")
+				if (tag[1] == "text")
 				{
 					count++;
-					Control source = (Control)parent.FindName(tag[1] + "_control");
+					Control source = (Control)parent.FindName(tag[2] + "_control");
 					ComboBox text1 = (ComboBox)source.FindName("text1");
 					ComboBox text2 = (ComboBox)source.FindName("text2");
 					ComboBox text3 = (ComboBox)source.FindName("text3");
@@ -667,17 +667,17 @@ namespace Scoreboard_Assistant
 					MenuItem child2 = new MenuItem();
 					MenuItem child3 = new MenuItem();
 					MenuItem child4 = new MenuItem();
-					primary.Header = tag[2];
+					primary.Header = tag[0];
 					child1.Header = text1.Text.ToString();
 					child2.Header = text2.Text.ToString();
 					child3.Header = text3.Text.ToString();
 					child4.Header = text4.Text.ToString();
 					// Each handler takes the tab name and field name and reads the text again when
 					// clicked, not when the menu is built.
-					child1.Click += delegate(object s, RoutedEventArgs args) { status_Copy(tag[1], "text1"); };
-					child2.Click += delegate(object s, RoutedEventArgs args) { status_Copy(tag[1], "text2"); };
-					child3.Click += delegate(object s, RoutedEventArgs args) { status_Copy(tag[1], "text3"); };
-					child4.Click += delegate(object s, RoutedEventArgs args) { status_Copy(tag[1], "text4"); };
+					child1.Click += delegate(object s, RoutedEventArgs args) { status_Copy(tag[2], "text1"); };
+					child2.Click += delegate(object s, RoutedEventArgs args) { status_Copy(tag[2], "text2"); };
+					child3.Click += delegate(object s, RoutedEventArgs args) { status_Copy(tag[2], "text3"); };
+					child4.Click += delegate(object s, RoutedEventArgs args) { status_Copy(tag[2], "text4"); };
 					primary.Items.Add(child1);
 					primary.Items.Add(child2);
 					primary.Items.Add(child3);

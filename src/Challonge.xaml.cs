@@ -13,7 +13,7 @@ using System.ComponentModel;
 
 namespace Scoreboard_Assistant
 {
-	public partial class Challonge : UserControl
+	public partial class Challonge : UserControl, IGetList
 	{
 		private MainWindow parent;
 

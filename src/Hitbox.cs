@@ -907,13 +907,13 @@ namespace Scoreboard_Assistant
 
             foreach (TabItem tabItem in tabItems)
             {
-                // Tab Tags are arrays with type at [0], id at [1] and title at [2]. Only tabs of
+                // Tab Tags are arrays with title at [0], type at [1] and id at [2]. Only tabs of
                 // type "text" are listed.
                 string[] tab = tabItem.Tag as string[];
-                if (tab[0] == "text")
+                if (tab[1] == "text")
                 {
                     counter++;
-                    Control control = (Control)parent.FindName(tab[1] + "_control");
+                    Control control = (Control)parent.FindName(tab[2] + "_control");
                     ComboBox cb1 = (ComboBox)control.FindName("text1");
                     ComboBox cb2 = (ComboBox)control.FindName("text2");
                     ComboBox cb3 = (ComboBox)control.FindName("text3");
@@ -925,7 +925,7 @@ namespace Scoreboard_Assistant
                     MenuItem m4 = new MenuItem();
                     MenuItem m5 = new MenuItem();
 
-                    m1.Header = tab[2];
+                    m1.Header = tab[0];
                     m2.Header = cb1.Text.ToString();
                     m3.Header = cb2.Text.ToString();
                     m4.Header = cb3.Text.ToString();
@@ -933,10 +933,10 @@ namespace Scoreboard_Assistant
 
                     // Each item copies the combo's value at click time, not the text captured in
                     // its header.
-                    m2.Click += (s, ei) => { status_Copy(tab[1], "text1"); };
-                    m3.Click += (s, ei) => { status_Copy(tab[1], "text2"); };
-                    m4.Click += (s, ei) => { status_Copy(tab[1], "text3"); };
-                    m5.Click += (s, ei) => { status_Copy(tab[1], "text4"); };
+                    m2.Click += (s, ei) => { status_Copy(tab[2], "text1"); };
+                    m3.Click += (s, ei) => { status_Copy(tab[2], "text2"); };
+                    m4.Click += (s, ei) => { status_Copy(tab[2], "text3"); };
+                    m5.Click += (s, ei) => { status_Copy(tab[2], "text4"); };
 
                     m1.Items.Add(m2);
                     m1.Items.Add(m3);
