@@ -15,7 +15,7 @@ namespace Xceed.Wpf.Toolkit
 
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             "Value", typeof(int?), typeof(IntegerUpDown),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, ValueChanged, CoerceValue));
+            new PropertyMetadata(null, ValueChanged, CoerceValue));
 
         public int? Minimum
         {
