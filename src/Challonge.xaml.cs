@@ -196,7 +196,7 @@ namespace Scoreboard_Assistant
 		}
 
 		private void writeData() {
-			List<string[]> workList = new List<string[]>();
+			List<string[]> workList = getList();
 			var fileData = new Dictionary<string, List<string[]>>() {
 				{ "pending", new List<string[]>() },
 				{ "results", new List<string[]>() }
@@ -214,8 +214,6 @@ namespace Scoreboard_Assistant
             {
                 fileData["results"].Add(new string[] { "item", oResults.Text.Replace("{rr}", m.round).Replace("{p1}", m.player1).Replace("{p2}", m.player2).Replace("{sc}", m.scores) });
             }
-			
-			workList.Add(new string[] { "visible", visible.IsChecked ? "true" : "false" });
 
 			Generic.OutputXml(workList, tabData[2], fileData);
 			Generic.OutputWss(workList, tabData[2]);

@@ -112,7 +112,11 @@ namespace Scoreboard_Assistant
 
         private void remove_Click(object sender, RoutedEventArgs e)
         {
-            Generic.RemoveClick(parent.tabControl);
+            if (Generic.RemoveClick(parent.tabControl))
+            {
+                dispatch.Stop();
+                dispatch = null;
+            }
         }
 
         /// <summary>
