@@ -20,15 +20,15 @@ namespace Scoreboard_Assistant {
 		}
 
 		private void head_KeyUp(object sender, KeyEventArgs e) {
-			// The regex strips leading digits and every non-word character, so "2 Player Score!"
-			// becomes "playerscore"; the result is used as a WPF element name, which cannot start
-			// with a digit.
-			name_text.Text = Regex.Replace(head_text.Text, @"^\d+|\W+", "").ToLower();
+			// The regex strips leading digits and symbols and every other non-word character, so
+			// "#2 Player Score!" becomes "playerscore"; the result is used as a WPF element name,
+			// which cannot start with a digit.
+			name_text.Text = Regex.Replace(head_text.Text, @"^[\W\d]+|\W+", "").ToLower();
 			save.IsEnabled = name_text.Text != "";
 		}
 
 		private void name_KeyUp(object sender, KeyEventArgs e) {
-			name_text.Text = Regex.Replace(name_text.Text, @"^\d+|\W+", "").ToLower();
+			name_text.Text = Regex.Replace(name_text.Text, @"^[\W\d]+|\W+", "").ToLower();
 			// Rewriting Text moves the caret to the start, so it is put back at the end to keep
 			// typing natural.
 			name_text.CaretIndex = name_text.Text.Length;

@@ -337,9 +337,9 @@ namespace Scoreboard_Assistant
 			dynamic usr = getChannel();
 			if (usr != null)
 			{
-				// A fresh login disables commercials again until one is run by hand.
+				// A fresh login resets the commercial timer; auto-run waits until one is run by hand.
 				counterA = -9999;
-				adButton.IsEnabled = false;
+				adButton.IsEnabled = true;
 				timerA.Text = "- N/A -";
 				channelID = usr.channel.id.ToString();
 				// The channel's token field is what fills the channel box; the token in the
@@ -435,9 +435,10 @@ namespace Scoreboard_Assistant
 			request.Timeout = 5000;
 			try
 			{
-				Stream stream = request.GetRequestStream();
-				stream.Write(dataBytes, 0, dataBytes.Length);
-				stream.Close();
+				using (Stream stream = request.GetRequestStream())
+				{
+					stream.Write(dataBytes, 0, dataBytes.Length);
+				}
 				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 				{
 					using (StreamReader reader = new StreamReader(response.GetResponseStream()))

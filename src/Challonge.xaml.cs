@@ -280,6 +280,8 @@ namespace Scoreboard_Assistant
 							players.Add((string)participant.participant.id.ToString(), (string)participant.participant.name.ToString());
 						}
 
+						// An id that is not a participant's is shown as the id itself.
+						Func<string, string> lookup = id => players.ContainsKey(id) ? players[id] : id;
 						foreach (var match in json.tournament.matches)
 						{
 							int round = int.Parse(match.match.round.ToString());
@@ -290,12 +292,14 @@ namespace Scoreboard_Assistant
 							switch ((string)match.match.state.ToString())
 							{
 								case "complete":
+									// A tie has no winner, so its players are listed in match order.
+									bool tie = match.match.winner_id.ToString() == "";
 									results.Add(new MatchItem
 									{
 										datetime = System.Convert.ToDateTime((string)match.match.updated_at.ToString()).Ticks,
 										round = r,
-										player1 = players[(string)match.match.winner_id.ToString()],
-										player2 = players[(string)match.match.loser_id.ToString()],
+										player1 = lookup((string)(tie ? match.match.player1_id : match.match.winner_id).ToString()),
+										player2 = lookup((string)(tie ? match.match.player2_id : match.match.loser_id).ToString()),
                                         scores = (string)match.match.scores_csv.ToString()
 									});
 									break;
@@ -304,8 +308,8 @@ namespace Scoreboard_Assistant
 									{
 										datetime = System.Convert.ToDateTime((string)match.match.updated_at.ToString()).Ticks,
 										round = r,
-										player1 = players[(string)match.match.player1_id.ToString()],
-										player2 = players[(string)match.match.player2_id.ToString()]
+										player1 = lookup((string)match.match.player1_id.ToString()),
+										player2 = lookup((string)match.match.player2_id.ToString())
 									});
 									break;
 							}

@@ -68,7 +68,7 @@ namespace Scoreboard_Assistant
         public static void UpdateCombo(ComboBox combo, ObservableCollection<string> list, string text = null)
         {
             // Get text from source or text source
-            string value = !String.IsNullOrEmpty(text) ? text.Trim() : combo.Text.Trim();
+            string value = text != null ? text.Trim() : combo.Text.Trim();
 
             // Add to list
             if (value.Length > 0 && !list.Contains(value))
@@ -116,8 +116,8 @@ namespace Scoreboard_Assistant
             }
 
 
-            // Any failure here, including a missing "format" key, is dropped silently; the text
-            // and image writers report their own errors with a message box instead.
+            // Any failure here, including a missing "format" key, is shown in a message box, as the
+            // text and image writers show their own errors.
             try
             {
                 // Create paths
@@ -150,7 +150,10 @@ namespace Scoreboard_Assistant
                         break;
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         public static void OutputText(string output, string text)
@@ -191,12 +194,12 @@ namespace Scoreboard_Assistant
 
                     Brush color = (Brush)new BrushConverter().ConvertFromString(field["color"]);
                     Brush glowcolor = (Brush)new BrushConverter().ConvertFromString(field["glow"]);
-                    double size = Convert.ToDouble(field["size"]);
-                    double stroke = Convert.ToDouble(field["stroke"]);
+                    double size = Convert.ToDouble(field["size"], culture);
+                    double stroke = Convert.ToDouble(field["stroke"], culture);
 
-                    double width = Convert.ToDouble(field["width"]);
-                    double height = Convert.ToDouble(field["height"]);
-                    double rotate = Convert.ToDouble(field["rotate"]);
+                    double width = Convert.ToDouble(field["width"], culture);
+                    double height = Convert.ToDouble(field["height"], culture);
+                    double rotate = Convert.ToDouble(field["rotate"], culture);
 
                     // Output to image
                     DrawingVisual drawingVisual = new DrawingVisual();
@@ -351,7 +354,10 @@ namespace Scoreboard_Assistant
 
             // ToDictionary throws on a repeated key, so every field ID in the list must be
             // distinct, including the added "time" and "tabID" rows.
-            foreach (var item in wsclients.ToList())
+            // The list is copied under its lock, as clients join and leave on the server's threads.
+            List<IWebSocketConnection> clients;
+            lock (wsclients) { clients = wsclients.ToList(); }
+            foreach (var item in clients)
             {
                 item.Send(JsonConvert.SerializeObject(list.ToDictionary(p => p[0], p => p[1])));
 
@@ -631,9 +637,8 @@ namespace Scoreboard_Assistant
         /// <returns></returns>
         public static bool JSONPropertyExists(dynamic jObject, string jProp)
         {
-            // This uses a reflection lookup of CLR properties, so a key held inside a JObject's
-            // own dictionary is not found this way.
-            return jObject.GetType().GetProperty(jProp) != null;
+            // A JObject's keys are its own properties; other objects are looked up by reflection.
+            return jObject is JObject ? ((JObject)jObject).Property(jProp) != null : jObject.GetType().GetProperty(jProp) != null;
         }
 
 

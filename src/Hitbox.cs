@@ -172,10 +172,12 @@ namespace Scoreboard_Assistant
                         this.password.Password = grant.access_token;
                         dynamic user = getUser();
                         // The channel name comes from the account behind the token, not from what
-                        // was typed.
-                        this.username.Text = user.user_name;
-
-                        updateChannel();
+                        // was typed. A failed lookup has already shown its message.
+                        if (user != null)
+                        {
+                            this.username.Text = user.user_name;
+                            updateChannel();
+                        }
                     }
                     else
                     {
@@ -197,9 +199,11 @@ namespace Scoreboard_Assistant
                     {
                         this.password.Password = grant.access_token;
                         dynamic user = getUser();
-                        this.username.Text = user.user_name;
-
-                        updateChannel();
+                        if (user != null)
+                        {
+                            this.username.Text = user.user_name;
+                            updateChannel();
+                        }
                     }
                     else
                     {
@@ -671,9 +675,10 @@ namespace Scoreboard_Assistant
 
             try
             {
-                Stream dataStream = webReq.GetRequestStream();
-                dataStream.Write(byteArray, 0, byteArray.Length);
-                dataStream.Close();
+                using (Stream dataStream = webReq.GetRequestStream())
+                {
+                    dataStream.Write(byteArray, 0, byteArray.Length);
+                }
 
                 using (HttpWebResponse webResp = (HttpWebResponse)webReq.GetResponse())
                 using (StreamReader r = new StreamReader(webResp.GetResponseStream()))

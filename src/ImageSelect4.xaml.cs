@@ -96,11 +96,16 @@ namespace Scoreboard_Assistant
                 Generic.OutputXml(list, tabData[2]);
                 Generic.OutputWss(list, tabData[2]);
             }
-            catch (Exception)
+            catch (NullReferenceException)
             {
-                // Every exception ends up here, not only the empty-folder case, and all of them
-                // get the same message.
+                // A null selected image means the input folder held no images.
                 MessageBox.Show("Unable to save image outputs as no input database exists.\nPlease add some PNG images to the \"input\\" + tabData[2] + "\" folder.\n\nThen right click the [Save] button and select [Parse Folder].");
+            }
+            catch (Exception ex)
+            {
+                // Any other failure is shown as it is, and the highlight stays as nothing was saved.
+                MessageBox.Show(ex.Message);
+                return;
             }
 
             // Reset save button highlight

@@ -117,12 +117,17 @@ namespace Scoreboard_Assistant {
                 Generic.OutputXml(data, tabData[2]);
                 Generic.OutputWss(data, tabData[2]);
             }
-            catch (Exception) {
+            catch (NullReferenceException) {
                 MessageBox.Show(
                     "Unable to save image outputs as no input database exists.\n" +
                     "Please add some PNG images to the \"input\\" + tabData[2] + "\" folder.\n\n" +
                     "Then right click the [Save] button and select [Parse Folder]."
                 );
+            }
+            catch (Exception ex) {
+                // Any other failure is shown as it is, and the highlight stays as nothing was saved.
+                MessageBox.Show(ex.Message);
+                return;
             }
             saveButton.ClearValue(Control.BackgroundProperty);
         }

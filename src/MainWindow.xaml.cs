@@ -89,7 +89,11 @@ namespace Scoreboard_Assistant {
 				double myh = this.ActualHeight;
 				// On Windows 10 the window frame includes an invisible 7 px border, so the usable
 				// size shrinks by 7 and the left edge snaps to -7 to sit flush.
-				if(((string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion").GetValue("ProductName")).StartsWith("Windows 10")) {
+				string product;
+				using(Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion")) {
+					product = (string)key.GetValue("ProductName");
+				}
+				if(product.StartsWith("Windows 10")) {
 					myw -= 7.0;
 					myh -= 7.0;
 					if(this.Left < snap) {
@@ -185,11 +189,13 @@ namespace Scoreboard_Assistant {
 							Generic.websocket = new WebSocketServer("ws://0.0.0.0:58341");
 							Generic.websocket.RestartAfterListenError = true;
 							Generic.websocket.Start(socket => {
+								// Clients join and leave on the server's threads, so the list is
+								// changed and copied under its lock.
 								socket.OnOpen = () => {
-									Generic.wsclients.Add(socket);
+									lock(Generic.wsclients) { Generic.wsclients.Add(socket); }
 								};
 								socket.OnClose = () => {
-									Generic.wsclients.Remove(socket);
+									lock(Generic.wsclients) { Generic.wsclients.Remove(socket); }
 								};
 								// Fleck calls handlers on its own threads, so tab contents are
 								// read through the Dispatcher. A client sends a tab name and gets
@@ -219,10 +225,12 @@ namespace Scoreboard_Assistant {
 					if(Generic.websocket != null) {
 						// ToList copies the set because closing a connection runs OnClose, which
 						// removes it from wsclients during the loop.
-						foreach(IWebSocketConnection con in Generic.wsclients.ToList()) {
+						List<IWebSocketConnection> clients;
+						lock(Generic.wsclients) { clients = Generic.wsclients.ToList(); }
+						foreach(IWebSocketConnection con in clients) {
 							con.Close();
 						}
-						Generic.wsclients.Clear();
+						lock(Generic.wsclients) { Generic.wsclients.Clear(); }
 						Generic.websocket.Dispose();
 						Generic.websocket = null;
 					}

@@ -64,7 +64,7 @@ namespace Scoreboard_Assistant
             Generic.ImportField(tabData[2], "score1", fields["score1"], score1);
             Generic.ImportField(tabData[2], "score2", fields["score2"], score2);
             Generic.ImportField(tabData[2], "image1", fields["image1"]);
-            Generic.ImportField(tabData[2], "image1", fields["image2"]);
+            Generic.ImportField(tabData[2], "image2", fields["image2"]);
             Generic.ImportField(tabData[2], "match", fields["match"], match, label_mm);
             Generic.ImportField(tabData[2], "game", fields["game"], game, label_gg);
 
@@ -126,12 +126,17 @@ namespace Scoreboard_Assistant
                 Generic.OutputXml(list, tabData[2]);
                 Generic.OutputWss(list, tabData[2]);
             }
-            catch (Exception)
+            catch (NullReferenceException)
             {
                 MessageBox.Show("Unable to save image outputs as no input database exists.\n" + @"Please add some PNG images to the ""input\" + tabData[2] + @""" folder." + "\n\n" + @"Then right click the [Save] button and select [Parse Folder].");
             }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
 
-            // Clears the "unsaved" highlight whether or not the save succeeded.
+            // Clears the "unsaved" highlight after a save, or after the no-images message.
             saveButton.ClearValue(BackgroundProperty);
         }
 

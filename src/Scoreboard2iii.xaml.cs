@@ -152,11 +152,16 @@ namespace Scoreboard_Assistant
                 Generic.OutputXml(data, tabData[2], null);
                 Generic.OutputWss(data, tabData[2]);
             }
-            catch (Exception)
+            catch (NullReferenceException)
             {
-                // Any exception in the block lands here, not only a missing image list. The
-                // message always points to the input folder.
+                // A null selected image means the input folder held no images.
                 MessageBox.Show($"Unable to save image outputs as no input database exists.\nPlease add some PNG images to the \"input\\{tabData[2]}\" folder.\n\nThen right click the [Save] button and select [Parse Folder].");
+            }
+            catch (Exception ex)
+            {
+                // Any other failure is shown as it is, and the highlight stays as nothing was saved.
+                MessageBox.Show(ex.Message);
+                return;
             }
 
             // Restore save button background.

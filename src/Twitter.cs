@@ -124,6 +124,9 @@ namespace Scoreboard_Assistant
 			username.Text = "";
 			password.Password = "";
 			password.IsEnabled = false;
+			authUser = "";
+			authManager["token"] = "";
+			authManager["token_secret"] = "";
 
 			grid_login.Visibility = Visibility.Visible;
 			grid_logout.Visibility = Visibility.Hidden;

@@ -51,8 +51,8 @@ namespace Scoreboard_Assistant {
             Generic.ImportField(tabData[2], "score2", fields["score2"], score2, null);
             Generic.ImportField(tabData[2], "image1a", fields["image1a"], null, null);
             Generic.ImportField(tabData[2], "image1b", fields["image1b"], null, null);
-            Generic.ImportField(tabData[2], "image1a", fields["image2a"], null, null);
-            Generic.ImportField(tabData[2], "image1b", fields["image2b"], null, null);
+            Generic.ImportField(tabData[2], "image2a", fields["image2a"], null, null);
+            Generic.ImportField(tabData[2], "image2b", fields["image2b"], null, null);
             Generic.ImportField(tabData[2], "match", fields["match"], match, label_mm);
             Generic.ImportField(tabData[2], "game", fields["game"], game, label_gg);
             // player2 shares the players list that ImportCombo bound to player1.
@@ -108,10 +108,13 @@ namespace Scoreboard_Assistant {
                 List<string[]> output = this.getList();
                 Generic.OutputXml(output, tabData[2]);
                 Generic.OutputWss(output, tabData[2]);
-            } catch (Exception) {
+            } catch (NullReferenceException) {
                 MessageBox.Show("Unable to save image outputs as no input database exists.\nPlease add some PNG images to the \"input\\" + tabData[2] + "\" folder.\n\nThen right click the [Save] button and select [Parse Folder].");
+            } catch (Exception ex) {
+                MessageBox.Show(ex.Message);
+                return;
             }
-            // Clears the pending-save highlight even when the save failed.
+            // Clears the pending-save highlight after a save, or after the no-images message.
             saveButton.ClearValue(Control.BackgroundProperty);
         }
 

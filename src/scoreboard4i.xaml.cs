@@ -82,11 +82,11 @@ namespace Scoreboard_Assistant
             Generic.ImportField(tabData[2], "score3", fields["score3"], score3);
             Generic.ImportField(tabData[2], "score4", fields["score4"], score4);
             Generic.ImportField(tabData[2], "image1", fields["image1"]);
-            // All four image slots take their defaults from the "image1" entry, while data_Export
-            // writes no image fields back, so image defaults are only read, never saved.
-            Generic.ImportField(tabData[2], "image1", fields["image2"]);
-            Generic.ImportField(tabData[2], "image1", fields["image3"]);
-            Generic.ImportField(tabData[2], "image1", fields["image4"]);
+            // Each image slot takes its defaults from its own entry, while data_Export writes no
+            // image fields back, so image defaults are only read, never saved.
+            Generic.ImportField(tabData[2], "image2", fields["image2"]);
+            Generic.ImportField(tabData[2], "image3", fields["image3"]);
+            Generic.ImportField(tabData[2], "image4", fields["image4"]);
             Generic.ImportField(tabData[2], "match", fields["match"], match, label_mm);
             Generic.ImportField(tabData[2], "game", fields["game"], game, label_gg);
 
@@ -169,14 +169,19 @@ namespace Scoreboard_Assistant
                 Generic.OutputXml(finaldata, tabData[2]);
                 Generic.OutputWss(finaldata, tabData[2]);
             }
-            catch (Exception)
+            catch (NullReferenceException)
             {
                 MessageBox.Show("Unable to save image outputs as no input database exists.\n" +
                     "Please add some PNG images to the \"input\\" + tabData[2] + "\" folder.\n\n" +
                     "Then right click the [Save] button and select [Parse Folder].");
             }
-            // Runs whether or not the save succeeded, so the changed-data highlight is removed
-            // even after the error message.
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
+            // Runs after a save, or after the no-images message, so the changed-data highlight
+            // is removed then; any other failure returns above and keeps it.
             saveButton.ClearValue(BackgroundProperty);
         }
 

@@ -96,14 +96,14 @@ namespace Scoreboard_Assistant
             Generic.ImportField(tabData[2], "score4", fields["score4"], score4);
 
             // Import image fields
-            Generic.ImportField(tabData[2], "image1", fields["image1a"]);
-            Generic.ImportField(tabData[2], "image1", fields["image1b"]);
-            Generic.ImportField(tabData[2], "image1", fields["image2a"]);
-            Generic.ImportField(tabData[2], "image1", fields["image2b"]);
-            Generic.ImportField(tabData[2], "image1", fields["image3a"]);
-            Generic.ImportField(tabData[2], "image1", fields["image3b"]);
-            Generic.ImportField(tabData[2], "image1", fields["image4a"]);
-            Generic.ImportField(tabData[2], "image1", fields["image4b"]);
+            Generic.ImportField(tabData[2], "image1a", fields["image1a"]);
+            Generic.ImportField(tabData[2], "image1b", fields["image1b"]);
+            Generic.ImportField(tabData[2], "image2a", fields["image2a"]);
+            Generic.ImportField(tabData[2], "image2b", fields["image2b"]);
+            Generic.ImportField(tabData[2], "image3a", fields["image3a"]);
+            Generic.ImportField(tabData[2], "image3b", fields["image3b"]);
+            Generic.ImportField(tabData[2], "image4a", fields["image4a"]);
+            Generic.ImportField(tabData[2], "image4b", fields["image4b"]);
 
             // Import match and game fields and show them on the labels
             Generic.ImportField(tabData[2], "match", fields["match"], match, label_mm);
@@ -209,14 +209,19 @@ namespace Scoreboard_Assistant
                 Generic.OutputXml(list, tabData[2]);
                 Generic.OutputWss(list, tabData[2]);
             }
-            catch (Exception)
+            catch (NullReferenceException)
             {
-                // Any failure in the block lands here, including a null selected image. Outputs
-                // written before the failure stay written.
+                // A null selected image means the input folder held no images. Outputs written
+                // before the failure stay written.
                 MessageBox.Show("Unable to save image outputs as no input database exists.\nPlease add some PNG images to the \"input\\" + tabData[2] + "\" folder.\n\nThen right click the [Save] button and select [Parse Folder].");
             }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
 
-            // The changed marker is cleared even when saving failed.
+            // The changed marker is cleared after a save, or after the no-images message.
             saveButton.ClearValue(Button.BackgroundProperty);
         }
 

@@ -349,7 +349,7 @@ namespace Scoreboard_Assistant
             // and the timer starts only when both succeed.
             var channel = this.getChannel();
             var broadcast = this.getBroadcast();
-            if (channel != null && broadcast != null)
+            if (channel != null && broadcast != null && channel.items.Count > 0 && broadcast.items.Count > 0)
             {
                 this.username.Text = channel.items[0].snippet.title;
                 this.logoutText.Header = "Logout (" + username.Text + ")";
