@@ -248,7 +248,7 @@ namespace Scoreboard_Assistant
 			// counterA is -9999 while no commercial has run since login, so auto-run cannot fire
 			// until one has been run by hand. After that it must sit on a whole minute at or past
 			// the interval: advert_Time 60 means the first tick where counterA is 3600.
-			if (counterA % 60 == 0 && counterA >= (advert_Time.Value * 60) && (bool)advert_Auto.IsChecked)
+			if (counterA % 60 == 0 && counterA >= (advert_Time.Value * 60) && advert_Auto.IsChecked)
 			{
 				runAdvert();
 			}

@@ -120,7 +120,7 @@ namespace Scoreboard_Assistant
 			// The closing handler is attached only while Auto Backup is checked, so settings are
 			// written on window close only in that mode. The tab's Tag receives the updated flag
 			// in tabData[3].
-			if ((bool)autoBackup.IsChecked)
+			if (autoBackup.IsChecked)
 			{
 				parent.Closing += data_Closing;
 				tabData[3] = "true";
@@ -364,7 +364,7 @@ namespace Scoreboard_Assistant
 
 			if (e.IsDown && e.Key == Key.Up)
 			{
-				switch (((TextBox)tb).Name.ToString())
+				switch (tb.Name.ToString())
 				{
 					case "cPending": cPending.Text = (int.Parse(cPending.Text) + 1).ToString(); break;
 					case "cResults": cResults.Text = (int.Parse(cResults.Text) + 1).ToString(); break;
@@ -373,7 +373,7 @@ namespace Scoreboard_Assistant
 
 			if (e.IsDown && e.Key == Key.Down)
 			{
-				switch (((TextBox)tb).Name.ToString())
+				switch (tb.Name.ToString())
 				{
 					case "cPending": cPending.Text = (int.Parse(cPending.Text) - 1).ToString(); break;
 					case "cResults": cResults.Text = (int.Parse(cResults.Text) - 1).ToString(); break;

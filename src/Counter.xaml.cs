@@ -172,9 +172,7 @@ namespace Scoreboard_Assistant
 
             FieldEdit feWindow = new FieldEdit(mi.Header.ToString(), fields[mi.Tag.ToString()]);
             feWindow.Owner = parent;
-            bool? ok = feWindow.ShowDialog();
-
-            if (ok == true)
+            if (feWindow.ShowDialog() == true)
             {
                 // The field dictionary is only replaced when the dialog returns true. Cancel keeps
                 // the old settings.

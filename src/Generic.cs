@@ -591,12 +591,12 @@ namespace Scoreboard_Assistant
             {
                 // A tab can only be removed if all three names are registered, because
                 // UnregisterName throws when a name was never registered.
-                TabItem tabitem = (TabItem)((TabControl)tabControl).SelectedItem;
-                ((TabControl)tabControl).UnregisterName(tabitem.Name);
-                ((TabControl)tabControl).UnregisterName(tabitem.Name + "_extra");
-                ((TabControl)tabControl).UnregisterName(tabitem.Name + "_control");
+                TabItem tabitem = (TabItem)tabControl.SelectedItem;
+                tabControl.UnregisterName(tabitem.Name);
+                tabControl.UnregisterName(tabitem.Name + "_extra");
+                tabControl.UnregisterName(tabitem.Name + "_control");
 
-                ((TabControl)tabControl).Items.Remove(((TabControl)tabControl).SelectedItem);
+                tabControl.Items.Remove(tabControl.SelectedItem);
 
                 return true;
             }

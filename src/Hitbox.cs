@@ -394,7 +394,7 @@ namespace Scoreboard_Assistant
             // 30-second Advertisements
             if (counterA % 60 == 0)
             {
-                if ((counterA >= (advert_Time.Value * 60)) && ((bool)advert_Auto.IsChecked))
+                if ((counterA >= (advert_Time.Value * 60)) && advert_Auto.IsChecked)
                 {
                     runAdvert();
                 }
@@ -801,7 +801,7 @@ namespace Scoreboard_Assistant
                 ch.livestream[0].media_category_id = g.category_id;
 
                 // ToString on the parsed JSON gives the JSON text that is sent back.
-                byte[] data = (byte[])Encoding.UTF8.GetBytes(ch.ToString());
+                byte[] data = Encoding.UTF8.GetBytes(ch.ToString());
 
                 webReq.Method = "PUT";
                 webReq.ContentType = "application/json";

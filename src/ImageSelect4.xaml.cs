@@ -194,9 +194,7 @@ namespace Scoreboard_Assistant
 
             FieldEdit feWindow = new FieldEdit(mi.Header.ToString(), fields[mi.Tag.ToString()]);
             feWindow.Owner = parent;
-            bool? ok = feWindow.ShowDialog();
-
-            if (ok == true)
+            if (feWindow.ShowDialog() == true)
             {
                 fields[mi.Tag.ToString()] = feWindow.field;
             }

@@ -361,10 +361,10 @@ namespace Scoreboard_Assistant {
 		}
 
 		private void config_Click(object sender, RoutedEventArgs e) {
-			Generic.enableXml = (bool)config_EnableXml.IsChecked;
-			this.EnableWss = (bool)config_EnableWss.IsChecked;
-			this.Topmost = (bool)config_OnTop.IsChecked;
-			snapto = (bool)config_SnapTo.IsChecked;
+			Generic.enableXml = config_EnableXml.IsChecked;
+			this.EnableWss = config_EnableWss.IsChecked;
+			this.Topmost = config_OnTop.IsChecked;
+			snapto = config_SnapTo.IsChecked;
 		}
 
 		private void config_Save(String file) {

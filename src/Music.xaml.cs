@@ -411,15 +411,15 @@ namespace Scoreboard_Assistant
                     // so both shapes are read; with an array only the first entry is used.
                     if (json.recenttracks.track is Newtonsoft.Json.Linq.JArray)
                     {
-                        song = (string)json.recenttracks.track[0].name.ToString();
-                        artist = (string)json.recenttracks.track[0].artist["#text"].ToString();
-                        album = (string)json.recenttracks.track[0].album["#text"].ToString();
+                        song = json.recenttracks.track[0].name.ToString();
+                        artist = json.recenttracks.track[0].artist["#text"].ToString();
+                        album = json.recenttracks.track[0].album["#text"].ToString();
                     }
                     else
                     {
-                        song = (string)json.recenttracks.track.name.ToString();
-                        artist = (string)json.recenttracks.track.artist["#text"].ToString();
-                        album = (string)json.recenttracks.track.album["#text"].ToString();
+                        song = json.recenttracks.track.name.ToString();
+                        artist = json.recenttracks.track.artist["#text"].ToString();
+                        album = json.recenttracks.track.album["#text"].ToString();
                     }
                 }
 
@@ -454,11 +454,11 @@ namespace Scoreboard_Assistant
 
                     // For this service the artist fields hold the name of whoever requested the
                     // song, and song2 and artist2 hold the next queued song.
-                    song = (string)json.currentsong.name.ToString();
-                    artist = (string)json.currentsong.requestedby.ToString();
+                    song = json.currentsong.name.ToString();
+                    artist = json.currentsong.requestedby.ToString();
 
-                    song2 = (string)json.nextsong.name.ToString();
-                    artist2 = (string)json.nextsong.requestedby.ToString();
+                    song2 = json.nextsong.name.ToString();
+                    artist2 = json.nextsong.requestedby.ToString();
                 }
 
                 failure = false;

@@ -100,7 +100,7 @@ namespace Scoreboard_Assistant
 
 		private void auto_Checked(object sender, RoutedEventArgs e)
 		{
-			if ((bool)autoBackup.IsChecked)
+			if (autoBackup.IsChecked)
 			{
 				parent.Closing += data_Closing;
 				tabData[3] = "true";

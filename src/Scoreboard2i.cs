@@ -319,10 +319,10 @@ namespace Scoreboard_Assistant
             string[] gg = game.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
             string[] p1 = player1.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
             string[] p2 = player2.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string gameText = "".Trim();
-            string matchText = "".Trim();
-            string name1 = "".Trim();
-            string name2 = "".Trim();
+            string gameText = "";
+            string matchText = "";
+            string name1 = "";
+            string name2 = "";
             string title;
 
             switch (Generic.aorb)

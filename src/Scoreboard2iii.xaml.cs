@@ -265,8 +265,7 @@ namespace Scoreboard_Assistant
             string tag = ctrl.Tag.ToString();
             var window = new FieldEdit(title, fields[tag]);
             window.Owner = parent;
-            bool? result = window.ShowDialog();
-            if (result == true)
+            if (window.ShowDialog() == true)
             {
                 // The field settings are replaced only when the dialog returns true; cancelling
                 // keeps the old dictionary.
@@ -418,12 +417,10 @@ namespace Scoreboard_Assistant
             // The Tag's second part must match the name of a public field on this class exactly,
             // because the collection is looked up by reflection; "players", "matches" and "games"
             // work only while those fields stay public and keep those names.
-            var list = (ObservableCollection<string>)GetType().GetField($"{types[1]}").GetValue(this);
+            var list = (ObservableCollection<string>)GetType().GetField(types[1]).GetValue(this);
             var window = new DataEdit(types[1], list);
             window.Owner = parent;
-            bool? result = window.ShowDialog();
-
-            if (result == true)
+            if (window.ShowDialog() == true)
             {
                 // Store temporary copies.
                 string temp1 = box.Text;

@@ -229,7 +229,7 @@ namespace Scoreboard_Assistant
 			}
 			// Automatic breaks run on a whole minute once advert_Time minutes have passed since
 			// the last one.
-			if (counterA % 60 == 0 && counterA >= (advert_Time.Value * 60) && (bool)advert_Auto.IsChecked)
+			if (counterA % 60 == 0 && counterA >= (advert_Time.Value * 60) && advert_Auto.IsChecked)
 			{
 				runAdvert();
 			}

@@ -195,8 +195,7 @@ namespace Scoreboard_Assistant {
             // The menu Tag must match a key in fields, and the Header is only the dialog title.
             FieldEdit dialog = new FieldEdit(mi.Header.ToString(), fields[mi.Tag.ToString()]);
             dialog.Owner = parent;
-            bool? result = dialog.ShowDialog();
-            if (result == true && dialog != null) {
+            if (dialog.ShowDialog() == true) {
                 // Defaults are replaced only when the dialog returns OK.
                 fields[mi.Tag.ToString()] = dialog.field;
             }
@@ -323,8 +322,7 @@ namespace Scoreboard_Assistant {
             ObservableCollection<string> database = (ObservableCollection<string>) this.GetType().GetField(tags[1]).GetValue(this);
             DataEdit dialog = new DataEdit(tags[1], database);
             dialog.Owner = parent;
-            bool? result = dialog.ShowDialog();
-            if (result == true && dialog != null) {
+            if (dialog.ShowDialog() == true) {
                 // ReplaceCombo swaps the list under the box, which can clear the typed text, so
                 // the current texts are saved and put back afterwards. player2 is saved too
                 // because it shares the players list.

@@ -546,7 +546,7 @@ namespace Scoreboard_Assistant
             // "G", match "M" and versus "vs", the "cvs" item gives "P - G M - A vs B vs C vs D".
             string M = Generic.prefix + " - " + Ctt + " " + Dtt + " - " + Ctt1L + " ";
 
-            switch ((string)menuItem.Name)
+            switch (menuItem.Name)
             {
                 case "cvs":
                     M = M + Generic.versus + " " + Ctt2L + " " + Generic.versus + " " + Ctt3L + " " + Generic.versus + " " + Ctt4L;

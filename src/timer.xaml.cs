@@ -110,10 +110,9 @@ namespace Scoreboard_Assistant
 			MenuItem item = (MenuItem) sender;
 			FieldEdit editor = new FieldEdit( item.Header.ToString(), fields[item.Tag.ToString()] );
 			editor.Owner = parent;
-			bool? involved = editor.ShowDialog();
 
 			// The field set is replaced only when the editor is confirmed.
-			if( involved == true )
+			if( editor.ShowDialog() == true )
 			{
 				fields[item.Tag.ToString()] = editor.field;
 			}

@@ -472,8 +472,7 @@ namespace Scoreboard_Assistant
                     {
                         using (var streamReader = new StreamReader(response.GetResponseStream()))
                         {
-                            dynamic result = JsonConvert.DeserializeObject(streamReader.ReadToEnd());
-                            return result;
+                            return JsonConvert.DeserializeObject(streamReader.ReadToEnd());
                         }
                     }
                 }
@@ -510,8 +509,7 @@ namespace Scoreboard_Assistant
                     {
                         using (var streamReader = new StreamReader(response.GetResponseStream()))
                         {
-                            dynamic result = JsonConvert.DeserializeObject(streamReader.ReadToEnd());
-                            return result;
+                            return JsonConvert.DeserializeObject(streamReader.ReadToEnd());
                         }
                     }
                 }
@@ -536,8 +534,7 @@ namespace Scoreboard_Assistant
                 {
                     using (var streamReader = new StreamReader(response.GetResponseStream()))
                     {
-                        dynamic result = JsonConvert.DeserializeObject(streamReader.ReadToEnd());
-                        return result;
+                        return JsonConvert.DeserializeObject(streamReader.ReadToEnd());
                     }
                 }
             }
@@ -562,8 +559,7 @@ namespace Scoreboard_Assistant
                 {
                     using (var streamReader = new StreamReader(response.GetResponseStream()))
                     {
-                        dynamic result = JsonConvert.DeserializeObject(streamReader.ReadToEnd());
-                        return result;
+                        return JsonConvert.DeserializeObject(streamReader.ReadToEnd());
                     }
                 }
             }
