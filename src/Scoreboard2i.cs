@@ -315,33 +315,33 @@ namespace Scoreboard_Assistant
         /// </summary>
         private void copy_Click(object sender, RoutedEventArgs e)
         {
-            string[] mm = match.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] gg = game.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] p1 = player1.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] p2 = player2.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] matchInfo = match.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] gameInfo = game.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] player1Info = player1.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] player2Info = player2.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
             string gameText = "";
             string matchText = "";
-            string name1 = "";
-            string name2 = "";
+            string player1Text = "";
+            string player2Text = "";
             string title;
 
             switch (Generic.aorb)
             {
                 case "B":
-                    gameText = gg.Last().Trim();
-                    matchText = mm.Last().Trim();
-                    name1 = p1.Last().Trim();
-                    name2 = p2.Last().Trim();
+                    gameText = gameInfo.Last().Trim();
+                    matchText = matchInfo.Last().Trim();
+                    player1Text = player1Info.Last().Trim();
+                    player2Text = player2Info.Last().Trim();
                     break;
                 default:
-                    gameText = gg[0].Trim();
-                    matchText = mm[0].Trim();
-                    name1 = p1[0].Trim();
-                    name2 = p2[0].Trim();
+                    gameText = gameInfo[0].Trim();
+                    matchText = matchInfo[0].Trim();
+                    player1Text = player1Info[0].Trim();
+                    player2Text = player2Info[0].Trim();
                     break;
             }
 
-            title = Generic.prefix + " - " + gameText + " " + matchText + " - " + name1 + " " + Generic.versus + " " + name2;
+            title = Generic.prefix + " - " + gameText + " " + matchText + " - " + player1Text + " " + Generic.versus + " " + player2Text;
 
             // Characters that are invalid in file names become spaces. Then "{{...}}" blocks are
             // removed and runs of whitespace are collapsed. Example: "Cup - Game Final - A{{x}}

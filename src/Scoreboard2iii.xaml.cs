@@ -363,32 +363,32 @@ namespace Scoreboard_Assistant
             // A count of 2 splits only at the first "||". For example, "A || B || C" gives "A "
             // and " B || C", and text without "||" gives a one-element array, so [0] and Last()
             // are both the whole text.
-            var mbline = match.Text.Split(new[] { "||" }, 2, StringSplitOptions.None);
-            var ggline = game.Text.Split(new[] { "||" }, 2, StringSplitOptions.None);
-            var p1line = player1.Text.Split(new[] { "||" }, 2, StringSplitOptions.None);
-            var p2line = player2.Text.Split(new[] { "||" }, 2, StringSplitOptions.None);
-            string mb = "";
-            string gg = "";
-            string p1 = "";
-            string p2 = "";
+            var matchInfo = match.Text.Split(new[] { "||" }, 2, StringSplitOptions.None);
+            var gameInfo = game.Text.Split(new[] { "||" }, 2, StringSplitOptions.None);
+            var player1Info = player1.Text.Split(new[] { "||" }, 2, StringSplitOptions.None);
+            var player2Info = player2.Text.Split(new[] { "||" }, 2, StringSplitOptions.None);
+            string gameText = "";
+            string matchText = "";
+            string player1Text = "";
+            string player2Text = "";
             // With "B", the part after the first "||" is used; any other value uses the part
             // before it.
             switch (Generic.aorb)
             {
                 case "B":
-                    mb = ggline.Last().Trim();
-                    gg = mbline.Last().Trim();
-                    p1 = p1line.Last().Trim();
-                    p2 = p2line.Last().Trim();
+                    gameText = gameInfo.Last().Trim();
+                    matchText = matchInfo.Last().Trim();
+                    player1Text = player1Info.Last().Trim();
+                    player2Text = player2Info.Last().Trim();
                     break;
                 default:
-                    mb = ggline[0].Trim();
-                    gg = mbline[0].Trim();
-                    p1 = p1line[0].Trim();
-                    p2 = p2line[0].Trim();
+                    gameText = gameInfo[0].Trim();
+                    matchText = matchInfo[0].Trim();
+                    player1Text = player1Info[0].Trim();
+                    player2Text = player2Info[0].Trim();
                     break;
             }
-            string filename = Generic.prefix + " - " + mb + " " + gg + " - " + p1 + " " + Generic.versus + " " + p2;
+            string filename = Generic.prefix + " - " + gameText + " " + matchText + " - " + player1Text + " " + Generic.versus + " " + player2Text;
 
             // Replace invalid filename characters.
             foreach (char c in Path.GetInvalidFileNameChars())

@@ -342,71 +342,69 @@ namespace Scoreboard_Assistant {
             // Each value is split at the first "||" into at most two parts. For "Alpha || Beta",
             // the "B" mode uses "Beta" and every other mode uses "Alpha". Text with no "||" gives
             // the same result in both modes.
-            string[] p1_data = match.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] p2_data = game.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] p3_data = player1.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] p4_data = player2.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] p5_data = player3.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] p6_data = player4.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] matchInfo = match.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] gameInfo = game.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] player1Info = player1.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] player2Info = player2.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] player3Info = player3.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] player4Info = player4.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
 
-            string p1 = "";
-            string p2 = "";
-            string p3 = "";
-            string p4 = "";
-            string p5 = "";
-            string p6 = "";
+            string gameText = "";
+            string matchText = "";
+            string player1Text = "";
+            string player2Text = "";
+            string player3Text = "";
+            string player4Text = "";
 
             switch (Generic.aorb) {
                 case "B":
-                    // p1 comes from game and p2 comes from match, so the title shows the game
-                    // before the match.
-                    p1 = p2_data.Last().Trim();
-                    p2 = p1_data.Last().Trim();
-                    p3 = p3_data.Last().Trim();
-                    p4 = p4_data.Last().Trim();
-                    p5 = p5_data.Last().Trim();
-                    p6 = p6_data.Last().Trim();
+                    gameText = gameInfo.Last().Trim();
+                    matchText = matchInfo.Last().Trim();
+                    player1Text = player1Info.Last().Trim();
+                    player2Text = player2Info.Last().Trim();
+                    player3Text = player3Info.Last().Trim();
+                    player4Text = player4Info.Last().Trim();
                     break;
                 default:
-                    p1 = p2_data[0].Trim();
-                    p2 = p1_data[0].Trim();
-                    p3 = p3_data[0].Trim();
-                    p4 = p4_data[0].Trim();
-                    p5 = p5_data[0].Trim();
-                    p6 = p6_data[0].Trim();
+                    gameText = gameInfo[0].Trim();
+                    matchText = matchInfo[0].Trim();
+                    player1Text = player1Info[0].Trim();
+                    player2Text = player2Info[0].Trim();
+                    player3Text = player3Info[0].Trim();
+                    player4Text = player4Info[0].Trim();
                     break;
             }
-            // p3 is player 1. Each layout below continues the title directly after this name.
-            string copy_name = Generic.prefix + " - " + p1 + " " + p2 + " - " + p3 + " ";
+            // Each layout below continues the title directly after player 1.
+            string copyText = Generic.prefix + " - " + gameText + " " + matchText + " - " + player1Text + " ";
 
             // A menu name not listed below leaves the title ending after player 1.
             switch (item.Name) {
                 case "cvs":
-                    copy_name += Generic.versus + " " + p4 + " " + Generic.versus + " " + p5 + " " + Generic.versus + " " + p6;
+                    copyText += Generic.versus + " " + player2Text + " " + Generic.versus + " " + player3Text + " " + Generic.versus + " " + player4Text;
                     break;
                 case "c12":
                     // The layouts differ only in which player joins player 1. Here player 2 joins
                     // player 1, and players 3 and 4 form the other side.
-                    copy_name += Generic.teams + " " + p4 + " " + Generic.versus + " " + p5 + " " + Generic.teams + " " + p6;
+                    copyText += Generic.teams + " " + player2Text + " " + Generic.versus + " " + player3Text + " " + Generic.teams + " " + player4Text;
                     break;
                 case "c13":
-                    copy_name += Generic.teams + " " + p5 + " " + Generic.versus + " " + p4 + " " + Generic.teams + " " + p6;
+                    copyText += Generic.teams + " " + player3Text + " " + Generic.versus + " " + player2Text + " " + Generic.teams + " " + player4Text;
                     break;
                 case "c14":
-                    copy_name += Generic.teams + " " + p6 + " " + Generic.versus + " " + p4 + " " + Generic.teams + " " + p5;
+                    copyText += Generic.teams + " " + player4Text + " " + Generic.versus + " " + player2Text + " " + Generic.teams + " " + player3Text;
                     break;
             }
             // Characters that are invalid in file names become spaces, so the title can also be
             // used as a file name.
             foreach (char c in Path.GetInvalidFileNameChars()) {
-                copy_name = copy_name.Replace(c, ' ');
+                copyText = copyText.Replace(c, ' ');
             }
             // Any "{{...}}" span is removed. The shortest match is used, so "a {{x}} b {{y}}"
             // becomes "a  b ". The next step then collapses the extra spaces, giving "a b".
-            copy_name = Regex.Replace(copy_name, "{{.+?}}", "").Trim();
-            copy_name = Regex.Replace(copy_name, @"\s+", " ").Trim();
+            copyText = Regex.Replace(copyText, "{{.+?}}", "").Trim();
+            copyText = Regex.Replace(copyText, @"\s+", " ").Trim();
 
-            Clipboard.SetText(copy_name);
+            Clipboard.SetText(copyText);
         }
 
         private void copyMenu_Click(object sender, RoutedEventArgs e) {

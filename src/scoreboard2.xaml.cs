@@ -215,36 +215,36 @@ namespace Scoreboard_Assistant
         {
             // Each list entry may hold two forms split by "||"; with a count of 2, only the first
             // "||" splits, so "A||B||C" gives "A" and "B||C".
-            var p1 = match.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            var g1 = game.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            var p2 = player1.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            var p3 = player2.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            var matchInfo = match.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            var gameInfo = game.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            var player1Info = player1.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            var player2Info = player2.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
 
-            string x1 = "", l2 = "", l4 = "", l5 = "";
+            string gameText = "", matchText = "", player1Text = "", player2Text = "";
             // Mode "B" takes the part after "||" and any other mode the part before it; text with
             // no "||" yields the whole string either way.
             switch (Generic.aorb)
             {
                 case "B":
-                    x1 = g1.Last().Trim(); l2 = p1.Last().Trim(); l4 = p2.Last().Trim(); l5 = p3.Last().Trim();
+                    gameText = gameInfo.Last().Trim(); matchText = matchInfo.Last().Trim(); player1Text = player1Info.Last().Trim(); player2Text = player2Info.Last().Trim();
                     break;
                 default:
-                    x1 = g1[0].Trim(); l2 = p1[0].Trim(); l4 = p2[0].Trim(); l5 = p3[0].Trim();
+                    gameText = gameInfo[0].Trim(); matchText = matchInfo[0].Trim(); player1Text = player1Info[0].Trim(); player2Text = player2Info[0].Trim();
                     break;
             }
             // The title has the shape "prefix - game match - player1 versus player2", for example
             // "Cup - G1 Finals - Ann vs Bob".
-            var str = Generic.prefix + " - " + x1 + " " + l2 + " - " + l4 + " " + Generic.versus + " " + l5;
+            var copyText = Generic.prefix + " - " + gameText + " " + matchText + " - " + player1Text + " " + Generic.versus + " " + player2Text;
             // Characters that cannot appear in a file name are turned into spaces, so the title
             // can also serve as a file name.
             foreach (char c in System.IO.Path.GetInvalidFileNameChars())
-            { str = str.Replace(c, ' '); }
+            { copyText = copyText.Replace(c, ' '); }
             // Anything between double braces is dropped, for example "Ann {{tag}}" gives "Ann";
             // the match is lazy, so each pair of braces is removed on its own.
-            str = Regex.Replace(str, "{{.+?}}", "").Trim();
+            copyText = Regex.Replace(copyText, "{{.+?}}", "").Trim();
             // Runs of spaces left by the steps above collapse into one.
-            str = Regex.Replace(str, @"\s+", " ").Trim();
-            Clipboard.SetText(str);
+            copyText = Regex.Replace(copyText, @"\s+", " ").Trim();
+            Clipboard.SetText(copyText);
         }
 
         private void database_Click(object sender, RoutedEventArgs e)
@@ -252,30 +252,30 @@ namespace Scoreboard_Assistant
             // The tag reads "list name;collection field;box to edit;boxes to reorder...". When the
             // third part is missing, the box has the same name as the list, as with
             // "match;matches".
-            string[] list = ((MenuItem)sender).Tag.ToString().Split(';');
-            var cb = FindName(list.Length > 2 ? list[2] : list[0]) as ComboBox;
+            string[] tag = ((MenuItem)sender).Tag.ToString().Split(';');
+            var combo = FindName(tag.Length > 2 ? tag[2] : tag[0]) as ComboBox;
             // The second part must name a public field of this class; the field is read by
             // reflection, so renaming players, matches or games breaks the menu tags.
-            var sb = (ObservableCollection<string>)this.GetType().GetField(list[1]).GetValue(this);
+            var items = (ObservableCollection<string>)this.GetType().GetField(tag[1]).GetValue(this);
 
-            var de = new DataEdit(list[1], sb);
-            de.Owner = parent;
-            if (de.ShowDialog() == true)
+            var dialog = new DataEdit(tag[1], items);
+            dialog.Owner = parent;
+            if (dialog.ShowDialog() == true)
             {
                 // ReplaceCombo swaps the items, which can clear the text of every box bound to the
                 // collection, so both player boxes are saved first and restored afterwards.
-                var s1 = cb.Text;
-                var s2 = player2.Text;
-                Generic.ReplaceCombo(cb, sb, de.result);
-                player2.Text = s2;
-                cb.Text = s1;
-                Generic.ExportCombo(tabData[2], list[0], cb);
-                if (list.Length > 3)
+                var text = combo.Text;
+                var text2 = player2.Text;
+                Generic.ReplaceCombo(combo, items, dialog.result);
+                player2.Text = text2;
+                combo.Text = text;
+                Generic.ExportCombo(tabData[2], tag[0], combo);
+                if (tag.Length > 3)
                 {
-                    for (int n = 3; n < list.Length; n++)
+                    for (int n = 3; n < tag.Length; n++)
                     {
-                        cb = FindName(list[n]) as ComboBox;
-                        Generic.ReorderCombo(cb, sb);
+                        combo = FindName(tag[n]) as ComboBox;
+                        Generic.ReorderCombo(combo, items);
                     }
                 }
             }

@@ -552,18 +552,18 @@ namespace Scoreboard_Assistant
             if (window.ShowDialog() == true)
             {
                 // Store current texts
-                string tc1 = combo.Text;
-                string tc2 = player2.Text;
-                string tc3 = player3.Text;
-                string tc4 = player4.Text;
+                string text = combo.Text;
+                string text2 = player2.Text;
+                string text3 = player3.Text;
+                string text4 = player4.Text;
 
                 Generic.ReplaceCombo(combo, target, window.result);
 
                 // Restore texts after remake
-                player4.Text = tc4;
-                player3.Text = tc3;
-                player2.Text = tc2;
-                combo.Text = tc1;
+                player4.Text = text4;
+                player3.Text = text3;
+                player2.Text = text2;
+                combo.Text = text;
 
                 // First value of tags will be the parameter to update, other entries are combo box fields
                 // that need reordering (index 3 onwards).

@@ -510,58 +510,58 @@ namespace Scoreboard_Assistant
             // to "B" the part after it is used, otherwise the part before it, so "Alice || Al"
             // gives "Al" or "Alice". Text with no "||" yields one part, and the whole text is used
             // either way.
-            string[] Att = match.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] Btt = game.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] Ctt1 = player1.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] Ctt2 = player2.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] Ctt3 = player3.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string[] Ctt4 = player4.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
-            string Ctt = "";
-            string Dtt = "";
-            string Ctt1L = "";
-            string Ctt2L = "";
-            string Ctt3L = "";
-            string Ctt4L = "";
+            string[] matchInfo = match.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] gameInfo = game.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] player1Info = player1.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] player2Info = player2.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] player3Info = player3.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string[] player4Info = player4.Text.Split(new string[] { "||" }, 2, StringSplitOptions.None);
+            string gameText = "";
+            string matchText = "";
+            string player1Text = "";
+            string player2Text = "";
+            string player3Text = "";
+            string player4Text = "";
 
             if (Generic.aorb == "B")
             {
-                Ctt = Btt.Last().Trim();
-                Dtt = Att.Last().Trim();
-                Ctt1L = Ctt1.Last().Trim();
-                Ctt2L = Ctt2.Last().Trim();
-                Ctt3L = Ctt3.Last().Trim();
-                Ctt4L = Ctt4.Last().Trim();
+                gameText = gameInfo.Last().Trim();
+                matchText = matchInfo.Last().Trim();
+                player1Text = player1Info.Last().Trim();
+                player2Text = player2Info.Last().Trim();
+                player3Text = player3Info.Last().Trim();
+                player4Text = player4Info.Last().Trim();
             }
             else
             {
-                Ctt = Btt[0].Trim();
-                Dtt = Att[0].Trim();
-                Ctt1L = Ctt1[0].Trim();
-                Ctt2L = Ctt2[0].Trim();
-                Ctt3L = Ctt3[0].Trim();
-                Ctt4L = Ctt4[0].Trim();
+                gameText = gameInfo[0].Trim();
+                matchText = matchInfo[0].Trim();
+                player1Text = player1Info[0].Trim();
+                player2Text = player2Info[0].Trim();
+                player3Text = player3Info[0].Trim();
+                player4Text = player4Info[0].Trim();
             }
 
             // Every title starts with the prefix, game, match and player 1. With prefix "P", game
             // "G", match "M" and versus "vs", the "cvs" item gives "P - G M - A vs B vs C vs D".
-            string M = Generic.prefix + " - " + Ctt + " " + Dtt + " - " + Ctt1L + " ";
+            string copyText = Generic.prefix + " - " + gameText + " " + matchText + " - " + player1Text + " ";
 
             switch (menuItem.Name)
             {
                 case "cvs":
-                    M = M + Generic.versus + " " + Ctt2L + " " + Generic.versus + " " + Ctt3L + " " + Generic.versus + " " + Ctt4L;
+                    copyText = copyText + Generic.versus + " " + player2Text + " " + Generic.versus + " " + player3Text + " " + Generic.versus + " " + player4Text;
                     break;
                 case "c12":
                     // The team variants put Generic.teams inside each pair and Generic.versus
                     // between the pairs. For "c13" the output order is 1, 3, then 2, 4, which
                     // differs from the on-screen order.
-                    M = M + Generic.teams + " " + Ctt2L + " " + Generic.versus + " " + Ctt3L + " " + Generic.teams + " " + Ctt4L;
+                    copyText = copyText + Generic.teams + " " + player2Text + " " + Generic.versus + " " + player3Text + " " + Generic.teams + " " + player4Text;
                     break;
                 case "c13":
-                    M = M + Generic.teams + " " + Ctt3L + " " + Generic.versus + " " + Ctt2L + " " + Generic.teams + " " + Ctt4L;
+                    copyText = copyText + Generic.teams + " " + player3Text + " " + Generic.versus + " " + player2Text + " " + Generic.teams + " " + player4Text;
                     break;
                 case "c14":
-                    M = M + Generic.teams + " " + Ctt4L + " " + Generic.versus + " " + Ctt2L + " " + Generic.teams + " " + Ctt3L;
+                    copyText = copyText + Generic.teams + " " + player4Text + " " + Generic.versus + " " + player2Text + " " + Generic.teams + " " + player3Text;
                     break;
             }
 
@@ -569,14 +569,14 @@ namespace Scoreboard_Assistant
             // so the words on either side stay apart. The whitespace collapse below then merges
             // the extra spaces.
             foreach (char c in Path.GetInvalidFileNameChars())
-                M = M.Replace(c, ' ');
+                copyText = copyText.Replace(c, ' ');
 
             // The pattern is non-greedy, so "a {{x}} b {{y}} c" loses each braced part separately
             // and keeps " b ".
-            M = Regex.Replace(M, "{{.+?}}", "").Trim();                     // Strips everything in brackets {{like so}}
-            M = Regex.Replace(M, @"\s+", " ").Trim();                       // Strips extra spaces
+            copyText = Regex.Replace(copyText, "{{.+?}}", "").Trim();                     // Strips everything in brackets {{like so}}
+            copyText = Regex.Replace(copyText, @"\s+", " ").Trim();                       // Strips extra spaces
 
-            Clipboard.SetText(M);
+            Clipboard.SetText(copyText);
         }
 
         private void copyMenu_Click(object sender, RoutedEventArgs e)
@@ -606,17 +606,17 @@ namespace Scoreboard_Assistant
                 // text. The current texts are read first and written back once the list has been
                 // replaced. For the "match" and "game" items this still saves and restores players
                 // 2 to 4, which leaves them unchanged.
-                string tt = dropDown.Text;
-                string ttt = player2.Text;
-                string tttt = player3.Text;
-                string ttttt = player4.Text;
+                string text = dropDown.Text;
+                string text2 = player2.Text;
+                string text3 = player3.Text;
+                string text4 = player4.Text;
 
                 Generic.ReplaceCombo(dropDown, list, dataEdit.result);
 
-                player4.Text = ttttt;
-                player3.Text = tttt;
-                player2.Text = ttt;
-                dropDown.Text = tt;
+                player4.Text = text4;
+                player3.Text = text3;
+                player2.Text = text2;
+                dropDown.Text = text;
 
                 Generic.ExportCombo(tabData[2], database[0], dropDown);
 
