@@ -264,7 +264,7 @@ namespace Scoreboard_Assistant
                         // Round labels depend on this flag. Negative rounds are losers-bracket
                         // rounds ("L2"), positive ones are "W" in double elimination and "R"
                         // otherwise, for example round 3 gives "W3" or "R3".
-                        bool bo = (json.tournament.tournament_type.ToString() == "double elimination" ? true : false);
+                        bool doubleElimination = (json.tournament.tournament_type.ToString() == "double elimination" ? true : false);
 						name.Content = json.tournament.name.ToString();
 						url.Content = json.tournament.full_challonge_url.ToString();
 
@@ -285,7 +285,7 @@ namespace Scoreboard_Assistant
 						foreach (var match in json.tournament.matches)
 						{
 							int round = int.Parse(match.match.round.ToString());
-							string r = (round < 0 ? "L" : (bo ? "W" : "R")) + Math.Abs(round);
+							string roundName = (round < 0 ? "L" : (doubleElimination ? "W" : "R")) + Math.Abs(round);
 
 							// Only "complete" and "open" matches are kept. Every other state is
 							// skipped.
@@ -297,7 +297,7 @@ namespace Scoreboard_Assistant
 									results.Add(new MatchItem
 									{
 										datetime = System.Convert.ToDateTime((string)match.match.updated_at.ToString()).Ticks,
-										round = r,
+										round = roundName,
 										player1 = lookup((string)(tie ? match.match.player1_id : match.match.winner_id).ToString()),
 										player2 = lookup((string)(tie ? match.match.player2_id : match.match.loser_id).ToString()),
                                         scores = (string)match.match.scores_csv.ToString()
@@ -307,7 +307,7 @@ namespace Scoreboard_Assistant
 									pending.Add(new MatchItem
 									{
 										datetime = System.Convert.ToDateTime((string)match.match.updated_at.ToString()).Ticks,
-										round = r,
+										round = roundName,
 										player1 = lookup((string)match.match.player1_id.ToString()),
 										player2 = lookup((string)match.match.player2_id.ToString())
 									});

@@ -149,13 +149,13 @@ namespace Scoreboard_Assistant
 
             // Allow only 0-9 input in text boxes at all times
             TextBox tb = (TextBox)sender;
-            int y;
+            int value;
             // Setting Text here fires this handler again. It stops because the parsed value then
             // prints the same: " 07" becomes "7", which parses to 7 and prints "7". A negative
             // sign parses, so a count can go below zero.
-            if (Int32.TryParse(tb.Text, out y))
+            if (Int32.TryParse(tb.Text, out value))
             {
-                tb.Text = y.ToString();
+                tb.Text = value.ToString();
             }
             else
             {

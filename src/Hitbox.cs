@@ -884,22 +884,22 @@ namespace Scoreboard_Assistant
         /// </summary>
         private void status_Copy(string name, string field)
         {
-            Object textBlock = ((Control)parent.FindName(name + "_control")).FindName(field);
-            string textBox = "";
+            Object copy = ((Control)parent.FindName(name + "_control")).FindName(field);
+            string text = "";
 
-            if (textBlock is TextBox || textBlock is ComboBox)
+            if (copy is TextBox || copy is ComboBox)
             {
-                if (textBlock is TextBox) { textBox = ((TextBox)textBlock).Text.ToString(); }
-                else { textBox = ((ComboBox)textBlock).Text.ToString(); }
+                if (copy is TextBox) { text = ((TextBox)copy).Text.ToString(); }
+                else { text = ((ComboBox)copy).Text.ToString(); }
 
                 // A space is added only when both sides are non-empty, so no leading or doubled
                 // spaces appear.
-                if (this.status.Text.Length > 0 && textBox.Length > 0)
+                if (this.status.Text.Length > 0 && text.Length > 0)
                 {
                     this.status.Text += " ";
                 }
 
-                this.status.Text += textBox;
+                this.status.Text += text;
             }
         }
 

@@ -201,11 +201,11 @@ namespace Scoreboard_Assistant {
         /// dialog returns true, so Cancel keeps the old dictionary.
         /// </summary>
         private void defaults_Click(object sender, RoutedEventArgs e) {
-            MenuItem e_object = (MenuItem)sender;
-            FieldEdit fieldsDialog = new FieldEdit(e_object.Header.ToString(), fields[e_object.Tag.ToString()]);
+            MenuItem item = (MenuItem)sender;
+            FieldEdit fieldsDialog = new FieldEdit(item.Header.ToString(), fields[item.Tag.ToString()]);
             fieldsDialog.Owner = parent;
             if (fieldsDialog.ShowDialog() == true) {
-                fields[e_object.Tag.ToString()] = fieldsDialog.field;
+                fields[item.Tag.ToString()] = fieldsDialog.field;
             }
         }
     }

@@ -79,8 +79,8 @@ namespace Scoreboard_Assistant {
 
             // Setting SelectedIndex raises SelectionChanged, which gives the network and disk
             // counters their instance names before the timer starts below.
-            PerformanceCounterCategory netAdargs = new PerformanceCounterCategory("Network Interface");
-            netAdapters.ItemsSource = netAdargs.GetInstanceNames();
+            PerformanceCounterCategory netCategory = new PerformanceCounterCategory("Network Interface");
+            netAdapters.ItemsSource = netCategory.GetInstanceNames();
             netAdapters.SelectedIndex = 0;
 
             PerformanceCounterCategory hddCategory = new PerformanceCounterCategory("LogicalDisk");
@@ -127,11 +127,11 @@ namespace Scoreboard_Assistant {
         }
 
         private void defaults_Click(object sender, RoutedEventArgs e) {
-            MenuItem e_object = (MenuItem)sender;
-            FieldEdit fieldsDialog = new FieldEdit(e_object.Header.ToString(), fields[e_object.Tag.ToString()]);
+            MenuItem item = (MenuItem)sender;
+            FieldEdit fieldsDialog = new FieldEdit(item.Header.ToString(), fields[item.Tag.ToString()]);
             fieldsDialog.Owner = parent;
             if (fieldsDialog.ShowDialog() == true) {
-                fields[e_object.Tag.ToString()] = fieldsDialog.field;
+                fields[item.Tag.ToString()] = fieldsDialog.field;
             }
         }
 

@@ -223,7 +223,7 @@ namespace Scoreboard_Assistant
         
         private void updateMusic()
         {
-            bool forgroundUpdate = true;
+            bool foregroundUpdate = true;
             bool onlineUpdate = false;
             switch (serviceID)
             {
@@ -259,19 +259,19 @@ namespace Scoreboard_Assistant
                     break;
                 case "lastfm":
                     processLastFm();
-                    forgroundUpdate = false;
+                    foregroundUpdate = false;
                     onlineUpdate = true;
                     break;
                 case "nightbot":
                     processNightbot();
-                    forgroundUpdate = false;
+                    foregroundUpdate = false;
                     onlineUpdate = true;
                     break;
             }
 
             // Desktop players are polled every 5 ticks of the one-second timer, online services
             // every 10.
-            update = forgroundUpdate ? 5 : 10;
+            update = foregroundUpdate ? 5 : 10;
             // The countdown column is widened only for online services and collapsed to zero for
             // desktop players.
             musicGrid.ColumnDefinitions[2].Width = new GridLength(onlineUpdate ? 100 : 0);

@@ -210,10 +210,10 @@ namespace Scoreboard_Assistant
         {
             saveButton.Background = Generic.gradient;
             TextBox tb = (TextBox)sender;
-            int test;
-            if (int.TryParse(tb.Text, out test))
+            int value;
+            if (int.TryParse(tb.Text, out value))
             {
-                tb.Text = test.ToString();
+                tb.Text = value.ToString();
             }
             else
             {

@@ -159,7 +159,7 @@ namespace Scoreboard_Assistant
             string[] tag = ((MenuItem)sender).Tag.ToString().Split(';');
             // Each Database menu Tag reads "comboName;collectionName", with an optional third part
             // naming a different combo to edit.
-            ComboBox textBox = (tag.Length > 2 ? FindName(tag[2]) : FindName(tag[0])) as ComboBox;
+            ComboBox combo = (tag.Length > 2 ? FindName(tag[2]) : FindName(tag[0])) as ComboBox;
             // The collection is looked up by field name through reflection, so texts1 to texts4
             // must stay public fields and keep the names used in the XAML tags.
             ObservableCollection<string> values = (ObservableCollection<string>)GetType().GetField(tag[1]).GetValue(this);
@@ -169,12 +169,12 @@ namespace Scoreboard_Assistant
             {
                 // The typed text is kept and put back because replacing the items can change what
                 // the editable combo shows.
-                string text = textBox.Text;
-                Generic.ReplaceCombo(textBox, values, dataEdit.result);
-                textBox.Text = text;
+                string text = combo.Text;
+                Generic.ReplaceCombo(combo, values, dataEdit.result);
+                combo.Text = text;
                 // The edited history is exported at once, so it survives even if the panel is
                 // never saved.
-                Generic.ExportCombo(tabData[2], tag[0], textBox);
+                Generic.ExportCombo(tabData[2], tag[0], combo);
             }
         }
     }

@@ -335,37 +335,37 @@ namespace Scoreboard_Assistant
 		private void service_Click(object sender, RoutedEventArgs e)
 		{
 			Button button = (Button)sender;
-			String t = button.Tag.ToString();
-			ItemCollection i = parent.tabControl.Items;
+			String type = button.Tag.ToString();
+			ItemCollection tabs = parent.tabControl.Items;
 
 			ContextMenu cm = new ContextMenu();
-			int n = 0;
-			string en = "";
-			foreach (TabItem item in i)
+			int count = 0;
+			string found = "";
+			foreach (TabItem item in tabs)
 			{
 				// Tag layout as used here: [0] tab header, [1] tab type, [2] registered name, [3]
 				// auto-backup flag.
-				String[] ti = item.Tag as String[];
-				if (ti[1] == t)
+				String[] tag = item.Tag as String[];
+				if (tag[1] == type)
 				{
-					n++;
-					en = ti[2];
+					count++;
+					found = tag[2];
 
 					MenuItem mi = new MenuItem();
-					mi.Header = ti[0];
-					mi.Click += (object ss, RoutedEventArgs ee) => status_Copy(ti[2], "statusX");
+					mi.Header = tag[0];
+					mi.Click += (object ss, RoutedEventArgs ee) => status_Copy(tag[2], "statusX");
 					cm.Items.Add(mi);
 				}
 			}
 
 			// With exactly one matching tab the value is inserted at once, with no menu.
-			if (n == 1)
+			if (count == 1)
 			{
-				status_Copy(en, "statusX");
+				status_Copy(found, "statusX");
 			}
 			else
 			{
-				if (n == 0)
+				if (count == 0)
 				{
 					MenuItem mi = new MenuItem();
 					mi.Header = "No tabs found.";
@@ -379,23 +379,23 @@ namespace Scoreboard_Assistant
 
 		private void text_Click(object sender, RoutedEventArgs e)
 		{
-			ItemCollection i = parent.tabControl.Items;
+			ItemCollection tabs = parent.tabControl.Items;
 
 			ContextMenu cm = new ContextMenu();
-			int n = 0;
-			foreach (TabItem item in i)
+			int count = 0;
+			foreach (TabItem item in tabs)
 			{
-				String[] ti = item.Tag as String[];
+				String[] tag = item.Tag as String[];
 				// Each text tab is expected to hold four ComboBoxes, text1 to text4. Their current
 				// text becomes the submenu labels.
-				if (ti[1] == "text")
+				if (tag[1] == "text")
 				{
-					n++;
-					Control c = (Control)parent.FindName(ti[2] + "_control");
-					ComboBox tn1 = (ComboBox)c.FindName("text1");
-					ComboBox tn2 = (ComboBox)c.FindName("text2");
-					ComboBox tn3 = (ComboBox)c.FindName("text3");
-					ComboBox tn4 = (ComboBox)c.FindName("text4");
+					count++;
+					Control control = (Control)parent.FindName(tag[2] + "_control");
+					ComboBox text1 = (ComboBox)control.FindName("text1");
+					ComboBox text2 = (ComboBox)control.FindName("text2");
+					ComboBox text3 = (ComboBox)control.FindName("text3");
+					ComboBox text4 = (ComboBox)control.FindName("text4");
 
 					MenuItem mi = new MenuItem();
 					MenuItem mi1 = new MenuItem();
@@ -403,16 +403,16 @@ namespace Scoreboard_Assistant
 					MenuItem mi3 = new MenuItem();
 					MenuItem mi4 = new MenuItem();
 
-					mi.Header = ti[0];
-					mi1.Header = tn1.Text.ToString();
-					mi2.Header = tn2.Text.ToString();
-					mi3.Header = tn3.Text.ToString();
-					mi4.Header = tn4.Text.ToString();
+					mi.Header = tag[0];
+					mi1.Header = text1.Text.ToString();
+					mi2.Header = text2.Text.ToString();
+					mi3.Header = text3.Text.ToString();
+					mi4.Header = text4.Text.ToString();
 
-					mi1.Click += (object ss, RoutedEventArgs ee) => status_Copy(ti[2], "text1");
-					mi2.Click += (object ss, RoutedEventArgs ee) => status_Copy(ti[2], "text2");
-					mi3.Click += (object ss, RoutedEventArgs ee) => status_Copy(ti[2], "text3");
-					mi4.Click += (object ss, RoutedEventArgs ee) => status_Copy(ti[2], "text4");
+					mi1.Click += (object ss, RoutedEventArgs ee) => status_Copy(tag[2], "text1");
+					mi2.Click += (object ss, RoutedEventArgs ee) => status_Copy(tag[2], "text2");
+					mi3.Click += (object ss, RoutedEventArgs ee) => status_Copy(tag[2], "text3");
+					mi4.Click += (object ss, RoutedEventArgs ee) => status_Copy(tag[2], "text4");
 
 					mi.Items.Add(mi1);
 					mi.Items.Add(mi2);
@@ -422,7 +422,7 @@ namespace Scoreboard_Assistant
 				}
 			}
 
-			if (n == 0)
+			if (count == 0)
 			{
 				MenuItem mi = new MenuItem();
 				mi.Header = "No tabs found.";

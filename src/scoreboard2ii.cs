@@ -242,10 +242,10 @@ namespace Scoreboard_Assistant {
 
         private void scoreBox_KeyDown(object sender, KeyEventArgs e) {
             TextBox tb = (TextBox) sender;
-            string button;
+            string name;
             if (e.IsDown && e.Key == Key.Up) {
-                button = tb.Name.ToString();
-                switch (button) {
+                name = tb.Name.ToString();
+                switch (name) {
                     case "score1":
                         score1.Text = (Int32.Parse(score1.Text) + 1).ToString();
                         break;
@@ -255,8 +255,8 @@ namespace Scoreboard_Assistant {
                 }
             }
             if (e.IsDown && e.Key == Key.Down) {
-                button = tb.Name.ToString();
-                switch (button) {
+                name = tb.Name.ToString();
+                switch (name) {
                     case "score1":
                     score1.Text = (Int32.Parse(score1.Text) - 1).ToString();
                     break;

@@ -23,10 +23,10 @@ namespace Scoreboard_Assistant
         string clientID = "YOUR_CLIENT_ID.apps.googleusercontent.com";
         string clientSecret = "YOUR_CLIENT_SECRET";
         string redirectURI = "urn:ietf:wg:oauth:2.0:oob";
-        string oauth = "";
+        string authCode = "";
         string token = "";
         string video = "";
-        string chann = "";
+        string channelID = "";
         int adLength = 30;
         private int update = 30;
         int refresh = 3000;
@@ -107,15 +107,15 @@ namespace Scoreboard_Assistant
                 {
                     // The code returned by the browser is single-use and is exchanged at once in
                     // getToken.
-                    oauth = browser.result;
-                    dynamic the_token = this.getToken();
-                    if (the_token != null)
+                    authCode = browser.result;
+                    dynamic grant = this.getToken();
+                    if (grant != null)
                     {
                         password.IsEnabled = true;
                         // The refresh token is kept in the password box and saved to youtube.xml
                         // under "refresh" by data_Export.
-                        password.Password = the_token.refresh_token;
-                        token = the_token.access_token;
+                        password.Password = grant.refresh_token;
+                        token = grant.access_token;
                         this.updateChannel();
                     }
                     else
@@ -129,10 +129,10 @@ namespace Scoreboard_Assistant
             }
             else
             {
-                dynamic the_token = this.refreshToken();
-                if (the_token != null)
+                dynamic grant = this.refreshToken();
+                if (grant != null)
                 {
-                    token = the_token.access_token;
+                    token = grant.access_token;
                     this.updateChannel();
                 }
                 else
@@ -293,8 +293,8 @@ namespace Scoreboard_Assistant
             }
             if (refresh <= 0)
             {
-                dynamic the_token = this.refreshToken();
-                if (the_token != null) { token = the_token.access_token; }
+                dynamic grant = this.refreshToken();
+                if (grant != null) { token = grant.access_token; }
             }
         }
 
@@ -309,7 +309,7 @@ namespace Scoreboard_Assistant
         void runAdvert()
         {
             string apiURI = "https://www.googleapis.com/youtube/partner/v1/liveCuepoints?" +
-                "channelId=" + chann +
+                "channelId=" + channelID +
                 "&access_token=" + token;
             // Values go through JsonConvert.ToString so quotes and backslashes in them come out
             // escaped; adLength becomes a bare JSON number.
@@ -360,7 +360,7 @@ namespace Scoreboard_Assistant
                 this.follows.Content = String.Format("{0:n0}",
                 Convert.ToInt32(channel.items[0].statistics.subscriberCount));
                 this.video = broadcast.items[0].id;
-                this.chann = broadcast.items[0].snippet.channelId;
+                this.channelID = broadcast.items[0].snippet.channelId;
                 this.status.Text = broadcast.items[0].snippet.title;
                 this.desc.Text = broadcast.items[0].snippet.description;
                 this.updateStream();
@@ -452,7 +452,7 @@ namespace Scoreboard_Assistant
         private dynamic getToken()
         {
             string apiURI = "https://accounts.google.com/o/oauth2/token";
-            string myParameters = "code=" + oauth +
+            string myParameters = "code=" + authCode +
                 "&client_id=" + clientID +
                 "&client_secret=" + clientSecret +
                 "&redirect_uri=" + redirectURI +
@@ -640,24 +640,24 @@ namespace Scoreboard_Assistant
             // Reads the current value from another tab's control, so the copy reflects edits made
             // after the menu was built.
             object obj = ((Control)parent.FindName(name + "_control")).FindName(field);
-            string newField = "";
+            string text = "";
             if (obj is TextBox || obj is ComboBox)
             {
                 if (obj is TextBox)
                 {
-                    newField = ((TextBox)obj).Text.ToString();
+                    text = ((TextBox)obj).Text.ToString();
                 }
                 else
                 {
-                    newField = ((ComboBox)obj).Text.ToString();
+                    text = ((ComboBox)obj).Text.ToString();
                 }
                 // A single space separates the added text, only when both the title and the added
                 // text are non-empty.
-                if (status.Text.Length > 0 && newField.Length > 0)
+                if (status.Text.Length > 0 && text.Length > 0)
                 {
                     status.Text += " ";
                 }
-                status.Text += newField;
+                status.Text += text;
             }
         }
 
@@ -665,7 +665,7 @@ namespace Scoreboard_Assistant
         {
             ItemCollection tabs = parent.tabControl.Items;
             ContextMenu context = new ContextMenu();
-            int result = 0;
+            int count = 0;
             foreach (TabItem tab in tabs)
             {
                 // Tags are string arrays: [0] tab name, [1] tab type, [2] tab id; only "text" tabs
@@ -673,7 +673,7 @@ namespace Scoreboard_Assistant
                 string[] tag = tab.Tag as string[];
                 if (tag[1] == "text")
                 {
-                    result++;
+                    count++;
                     Control control = ((Control)parent.FindName(tag[2] + "_control"));
                     var text1 = ((ComboBox)control.FindName("text1"));
                     var text2 = ((ComboBox)control.FindName("text2"));
@@ -714,7 +714,7 @@ namespace Scoreboard_Assistant
                 }
             }
             // With no text tabs the menu holds a single placeholder item.
-            if (result == 0)
+            if (count == 0)
             {
                 MenuItem menu = new MenuItem();
                 menu.Header = "No tabs found.";
