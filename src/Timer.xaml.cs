@@ -12,7 +12,7 @@ using System.Xml;
 namespace Scoreboard_Assistant
 {
 	/// <summary>
-	/// Interaction logic for timer.xaml
+	/// Interaction logic for Timer.xaml
 	/// </summary>
 	public partial class Timer : UserControl, IGetList
 	{
