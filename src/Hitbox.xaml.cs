@@ -125,19 +125,19 @@ namespace Scoreboard_Assistant
         {
             // Each entry is a name/value pair for the overlay outputs. The three count labels are
             // sent as displayed text, for example "1,234", "Offline" or "ERROR".
-            List<string[]> Output = new List<string[]>();
+            List<string[]> list = new List<string[]>();
 
             // User Fields
-            Generic.OutputData(Output, tabData[2], "status", this.status.Text, fields["status"]);
-            Generic.OutputData(Output, tabData[2], "game", this.game.Text, fields["game"]);
-            Generic.OutputData(Output, tabData[2], "follows", this.follows.Content.ToString(), fields["follows"]);
-            Generic.OutputData(Output, tabData[2], "viewers", this.viewers.Content.ToString(), fields["viewers"]);
-            Generic.OutputData(Output, tabData[2], "record", this.record.Content.ToString(), fields["record"]);
+            Generic.OutputData(list, tabData[2], "status", this.status.Text, fields["status"]);
+            Generic.OutputData(list, tabData[2], "game", this.game.Text, fields["game"]);
+            Generic.OutputData(list, tabData[2], "follows", this.follows.Content.ToString(), fields["follows"]);
+            Generic.OutputData(list, tabData[2], "viewers", this.viewers.Content.ToString(), fields["viewers"]);
+            Generic.OutputData(list, tabData[2], "record", this.record.Content.ToString(), fields["record"]);
 
             // Additional Fields
-            Output.Add(new string[] { "visible", visible.IsChecked ? "true" : "false" });
+            list.Add(new string[] { "visible", visible.IsChecked ? "true" : "false" });
 
-            return Output;
+            return list;
         }
         #endregion
 
@@ -385,10 +385,10 @@ namespace Scoreboard_Assistant
                 updateStream();
 
                 // Export Data
-                List<string[]> Output = this.getList();
+                List<string[]> list = this.getList();
 
-                Generic.OutputXml(Output, tabData[2], null); // Hard-update XML
-                Generic.OutputWss(Output, tabData[2]);
+                Generic.OutputXml(list, tabData[2], null); // Hard-update XML
+                Generic.OutputWss(list, tabData[2]);
             }
 
             // 30-second Advertisements

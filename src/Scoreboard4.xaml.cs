@@ -78,23 +78,23 @@ namespace Scoreboard_Assistant {
         }
 
         public List<string[]> getList() {
-            List<string[]> OuterList = new List<string[]>();
+            List<string[]> list = new List<string[]>();
 
-            Generic.OutputData(OuterList, tabData[2], "player1", player1.Text, fields["player1"]);
-            Generic.OutputData(OuterList, tabData[2], "player2", player2.Text, fields["player2"]);
-            Generic.OutputData(OuterList, tabData[2], "player3", player3.Text, fields["player3"]);
-            Generic.OutputData(OuterList, tabData[2], "player4", player4.Text, fields["player4"]);
-            Generic.OutputData(OuterList, tabData[2], "score1", score1.Text, fields["score1"]);
-            Generic.OutputData(OuterList, tabData[2], "score2", score2.Text, fields["score2"]);
-            Generic.OutputData(OuterList, tabData[2], "score3", score3.Text, fields["score3"]);
-            Generic.OutputData(OuterList, tabData[2], "score4", score4.Text, fields["score4"]);
-            Generic.OutputData(OuterList, tabData[2], "match", match.Text, fields["match"]);
-            Generic.OutputData(OuterList, tabData[2], "game", game.Text, fields["game"]);
+            Generic.OutputData(list, tabData[2], "player1", player1.Text, fields["player1"]);
+            Generic.OutputData(list, tabData[2], "player2", player2.Text, fields["player2"]);
+            Generic.OutputData(list, tabData[2], "player3", player3.Text, fields["player3"]);
+            Generic.OutputData(list, tabData[2], "player4", player4.Text, fields["player4"]);
+            Generic.OutputData(list, tabData[2], "score1", score1.Text, fields["score1"]);
+            Generic.OutputData(list, tabData[2], "score2", score2.Text, fields["score2"]);
+            Generic.OutputData(list, tabData[2], "score3", score3.Text, fields["score3"]);
+            Generic.OutputData(list, tabData[2], "score4", score4.Text, fields["score4"]);
+            Generic.OutputData(list, tabData[2], "match", match.Text, fields["match"]);
+            Generic.OutputData(list, tabData[2], "game", game.Text, fields["game"]);
 
             // This entry is added after the ten field entries, so it is always the last item in
             // the list.
-            OuterList.Add(new string[] { "visible", (visible.IsChecked) ? "true" : "false" });
-            return OuterList;
+            list.Add(new string[] { "visible", (visible.IsChecked) ? "true" : "false" });
+            return list;
         }
 
 #region Tab Actions
@@ -118,9 +118,9 @@ namespace Scoreboard_Assistant {
 
             // The list is built after the combo updates, so both outputs use the same snapshot of
             // the fields.
-            List<string[]> Export = getList();
-            Generic.OutputXml(Export, tabData[2]);
-            Generic.OutputWss(Export, tabData[2]);
+            List<string[]> list = getList();
+            Generic.OutputXml(list, tabData[2]);
+            Generic.OutputWss(list, tabData[2]);
             // Clearing the background marks the tab as saved. Any later text edit paints the
             // button again.
             saveButton.ClearValue(Control.BackgroundProperty);
