@@ -124,16 +124,16 @@ namespace Scoreboard_Assistant
             // Tag reads "comboName;collectionName"; the collection is a public field found by
             // reflection.
             string[] tag = ((MenuItem)sender).Tag.ToString().Split(';');
-            ComboBox textBox = (tag.Length > 2 ? FindName(tag[2]) : FindName(tag[0])) as ComboBox;
+            ComboBox combo = (tag.Length > 2 ? FindName(tag[2]) : FindName(tag[0])) as ComboBox;
             ObservableCollection<string> values = (ObservableCollection<string>)GetType().GetField(tag[1]).GetValue(this);
 
             DataEdit dataEdit = new DataEdit(tag[1], values) { Owner = parent };
             if (dataEdit.ShowDialog() == true)
             {
-                string text = textBox.Text;
-                Generic.ReplaceCombo(textBox, values, dataEdit.result);
-                textBox.Text = text;
-                Generic.ExportCombo(tabData[2], tag[0], textBox);
+                string text = combo.Text;
+                Generic.ReplaceCombo(combo, values, dataEdit.result);
+                combo.Text = text;
+                Generic.ExportCombo(tabData[2], tag[0], combo);
             }
         }
     }
